@@ -330,6 +330,7 @@ namespace DalriFen
 				this.Invoke(textBoxEventTest, new object[] { string.Format("보낸 메시지:\n{0}", jsMsg) });
 				clientStream.Write(sendbuffer.ToArray(), 0, sendbuffer.Count);
 				this.Invoke(textBoxEventTest, new object[] { string.Format("보낸 메시지 길이:{0}            ", sendbuffer.Count) });
+				clientStream.BeginRead(readBuffer, 0, readBuffer.Length, new AsyncCallback(onEchoReader), null);
 			}
 		}
 
