@@ -369,7 +369,7 @@ namespace DalriFen
 				}
 				if (client != null)
 				{
-					client.GetStream().Close();
+					client.Close();
 				}
 				if (ListenThread != null)
 				{
