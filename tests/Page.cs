@@ -18,6 +18,18 @@ namespace DalriFen.Tests
 			stream.ReadTimeout = 20000;
 		}
 
+		/// <summary>A page connects, then leaves with a close frame; the program closes the connection.</summary>
+		public static void Leave(App app, int port)
+		{
+			using (Page page = new Page(port))
+			{
+				page.Handshake();
+				page.Frame(8, "");
+				Xunit.Assert.True(page.Closed());
+			}
+			app.WaitForLog("접속 해제 요청이 와 접속을 종료합니다.");
+		}
+
 		public string Request(string text)
 		{
 			byte[] bytes = Encoding.UTF8.GetBytes(text);

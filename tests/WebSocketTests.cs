@@ -76,13 +76,7 @@ namespace DalriFen.Tests
 			int port;
 			using (App app = App.Listening(upload.Host, out port))
 			{
-				using (Page page = new Page(port))
-				{
-					page.Handshake();
-					page.Frame(8, "");
-					Assert.True(page.Closed());
-				}
-				app.WaitForLog("접속 해제 요청이 와 접속을 종료합니다.");
+				Page.Leave(app, port);
 				using (Page page = new Page(port))
 				{
 					Assert.StartsWith("HTTP/1.1 101", page.Handshake());

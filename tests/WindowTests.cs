@@ -88,13 +88,7 @@ namespace DalriFen.Tests
 				app.Ui(() => { menu["toolStripMenuItemOpen"].PerformClick(); return 0; });
 				Assert.True(app.Ui(() => app.Form.Visible));
 
-				using (Page page = new Page(port))
-				{
-					page.Handshake();
-					page.Frame(8, "");
-					Assert.True(page.Closed());
-				}
-				app.WaitForLog("접속 해제 요청이 와 접속을 종료합니다.");
+				Page.Leave(app, port);
 				app.Form.BeginInvoke(new MethodInvoker(menu["toolStripMenuItemClose"].PerformClick));
 				App.Wait(() => !app.Running, "the program to end");
 				Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", port));
