@@ -191,15 +191,16 @@ namespace DalriFen
 				ClearTextDelegate dg = new ClearTextDelegate(textBox1.Clear);
 				this.Invoke(dg);
 
-				client = listner.EndAcceptTcpClient(ar);
+				TcpClient client = this.client = listner.EndAcceptTcpClient(ar);
 
 				this.Invoke(textBoxEventTest, new object[] { "한 클라이언트가 접속했습니다." + Environment.NewLine });
 
 				//무한응답대기. 일해야 한다. 몇개가 몰리건 일하리라.- 퇴근?
 				listner.BeginAcceptTcpClient(new AsyncCallback(OnServerConnect), null);
 
-				clientStream = client.GetStream();
-				clientStream.BeginRead(readBuffer, 0, readBuffer.Length, new AsyncCallback(onAcceptReader), null);
+				// 접속마다 자신의 client와 버퍼를 씀
+				byte[] readBuffer = new byte[500000];
+				client.GetStream().BeginRead(readBuffer, 0, readBuffer.Length, new AsyncCallback(onAcceptReader), Tuple.Create(client, readBuffer));
 			}
 			catch (Exception ex)
 			{
@@ -212,11 +213,12 @@ namespace DalriFen
 		{
 			AddTextDelegate textBoxEventTest = new AddTextDelegate(textBox1.AppendText);
 
-			int readBytes = clientStream.EndRead(ar);
+			int readBytes = EndRead(ar, out TcpClient client, out NetworkStream clientStream, out byte[] readBuffer);
 
 			if (readBytes <= 0)
 			{
 				this.Invoke(textBoxEventTest, new object[] { "접속이 끊어졌습니다." + Environment.NewLine });
+				client.Close();
 				return;
 			}
 
@@ -224,7 +226,10 @@ namespace DalriFen
 
 			this.Invoke(textBoxEventTest, new object[] { string.Format("받은 메시지:{0}", acceptedText + Environment.NewLine) });
 
-			if ((new Regex("^GET").IsMatch(acceptedText) || new Regex("^OPTIONS").IsMatch(acceptedText) || new Regex("^POST").IsMatch(acceptedText)) == false)
+			// 브라우저가 보낸 Origin은 설정된 서버(host)의 페이지만 받음
+			string origin = new Regex("\r\nOrigin: (.*)", RegexOptions.IgnoreCase).Match(acceptedText).Groups[1].Value.Trim();
+			if ((new Regex("^GET").IsMatch(acceptedText) || new Regex("^OPTIONS").IsMatch(acceptedText) || new Regex("^POST").IsMatch(acceptedText)) == false
+				|| (origin != "" && string.Compare(origin, _serverHost.TrimEnd('/'), true) != 0))
 			{
 				this.Invoke(textBoxEventTest, new object[] { "잘못된 접속 입니다." + Environment.NewLine });
 				client.Close();
@@ -248,7 +253,7 @@ namespace DalriFen
 
 			clientStream.Write(sendBuffer, 0, sendBuffer.Length);
 
-			clientStream.BeginRead(readBuffer, 0, readBuffer.Length, new AsyncCallback(onEchoReader), null);
+			clientStream.BeginRead(readBuffer, 0, readBuffer.Length, new AsyncCallback(onEchoReader), ar.AsyncState);
 
 		}
 
@@ -256,7 +261,7 @@ namespace DalriFen
 		{
 			AddTextDelegate textBoxEventTest = new AddTextDelegate(textBox1.AppendText);
 
-			int readBytes = clientStream.EndRead(ar);
+			int readBytes = EndRead(ar, out TcpClient client, out NetworkStream clientStream, out byte[] readBuffer);
 
 			if (readBytes == 6)
 			{
@@ -267,6 +272,7 @@ namespace DalriFen
 			if (readBytes <= 0)
 			{
 				this.Invoke(textBoxEventTest, new object[] { "접속이 끊어졌습니다." + Environment.NewLine });
+				client.Close();
 				return;
 			}
 
@@ -276,7 +282,7 @@ namespace DalriFen
 
 			byte[] key = new byte[] { readBuffer[2], readBuffer[3], readBuffer[4], readBuffer[5] };
 
-			if (SecByte.Get(0))
+			if (SecByte.Get(7))
 			{
 				this.Invoke(textBoxEventTest, new object[] { "마스킹 되어 있습니다." + Environment.NewLine });
 				length -= 128;
@@ -311,6 +317,10 @@ namespace DalriFen
 			//받은 메세지가 scan이면 
 			if (command == "scan")
 			{
+				// 스캔 결과는 스캔을 요청한 접속으로 보냄
+				this.client = client;
+				this.clientStream = clientStream;
+				this.readBuffer = readBuffer;
 				SendCommand("#AA");
 			}
 			else
@@ -330,7 +340,25 @@ namespace DalriFen
 				this.Invoke(textBoxEventTest, new object[] { string.Format("보낸 메시지:\n{0}", jsMsg) });
 				clientStream.Write(sendbuffer.ToArray(), 0, sendbuffer.Count);
 				this.Invoke(textBoxEventTest, new object[] { string.Format("보낸 메시지 길이:{0}            ", sendbuffer.Count) });
-				clientStream.BeginRead(readBuffer, 0, readBuffer.Length, new AsyncCallback(onEchoReader), null);
+				clientStream.BeginRead(readBuffer, 0, readBuffer.Length, new AsyncCallback(onEchoReader), ar.AsyncState);
+			}
+		}
+
+		// 접속의 client, stream, 버퍼를 꺼내고 읽기를 끝냄. 접속이 끊기거나 닫혀 읽지 못하면 -1
+		private int EndRead(IAsyncResult ar, out TcpClient client, out NetworkStream clientStream, out byte[] readBuffer)
+		{
+			Tuple<TcpClient, byte[]> connection = (Tuple<TcpClient, byte[]>)ar.AsyncState;
+			client = connection.Item1;
+			readBuffer = connection.Item2;
+			clientStream = null;
+			try
+			{
+				clientStream = client.GetStream();
+				return clientStream.EndRead(ar);
+			}
+			catch (Exception)
+			{
+				return -1;
 			}
 		}
 
@@ -447,19 +475,31 @@ namespace DalriFen
 							// 앞면이미지
 							byte[] fileoutput = wc.DownloadData(filenamepath + "_0.jpg");
 							postParameters.Add("file_face_name", filename + "_0.jpg");
-							postParameters.Add("file_face", new HttpFormUpload.FileParameter(fileoutput, Path.GetFileName(filenamepath + "_0.jpg"), "image/png"));
+							postParameters.Add("file_face", new HttpFormUpload.FileParameter(fileoutput, Path.GetFileName(filenamepath + "_0.jpg"), "image/jpeg"));
 							// 반대면 이미지
 							fileoutput = wc.DownloadData(filenamepath + "_1.jpg");
 							postParameters.Add("file_back_name", filename + "_1.jpg");
-							postParameters.Add("file_back", new HttpFormUpload.FileParameter(fileoutput, Path.GetFileName(filenamepath + "_1.jpg"), "image/png"));
+							postParameters.Add("file_back", new HttpFormUpload.FileParameter(fileoutput, Path.GetFileName(filenamepath + "_1.jpg"), "image/jpeg"));
 							string password = "UPLOAD_PASSWORD_PLACEHOLDER";
 
-							HttpWebResponse sendResponse = HttpFormUpload.MultipartFormDataPost(uploadHost, password, postParameters);
-							StreamReader stream = new StreamReader(sendResponse.GetResponseStream());
-							string responseJson = stream.ReadToEnd();
-							sendResponse.Close();
+							// 서버가 실패로 답하거나 닿지 않으면 실패를 알림
+							bool uploaded;
+							try
+							{
+								HttpWebResponse sendResponse = HttpFormUpload.MultipartFormDataPost(uploadHost, password, postParameters);
+								StreamReader stream = new StreamReader(sendResponse.GetResponseStream());
+								string responseJson = stream.ReadToEnd();
+								sendResponse.Close();
+								uploaded = !new Regex("\"result\"\\s*:\\s*\"?false").IsMatch(responseJson);
+							}
+							catch (WebException we)
+							{
+								textBox1.AppendText(we.Message + Environment.NewLine);
+								uploaded = false;
+							}
 
-							string jsMsg = "{\"result\":\"true\",\"file_face_name\":\"" + filename + "_0.jpg\",\"file_back_name\":\"" + filename + "_1.jpg\"}";
+							string jsMsg = uploaded ? "{\"result\":\"true\",\"file_face_name\":\"" + filename + "_0.jpg\",\"file_back_name\":\"" + filename + "_1.jpg\"}"
+								: "{\"result\":\"false\",\"error\":\"파일 업로드에 실패했습니다.\"}";
 							byte[] bytes = Encoding.UTF8.GetBytes(jsMsg);
 
 							List<byte> sendbuffer = new List<byte>();
@@ -483,13 +523,26 @@ namespace DalriFen
 							{
 								fi.Delete();
 							}
+							fi = new FileInfo(filenamepath + "_2.jpg");
+							if (fi.Exists)
+							{
+								fi.Delete();
+							}
 
-							clientStream.BeginRead(readBuffer, 0, readBuffer.Length, new AsyncCallback(onEchoReader), null);
+							clientStream.BeginRead(readBuffer, 0, readBuffer.Length, new AsyncCallback(onEchoReader), Tuple.Create(client, readBuffer));
 						}
 						break;
 					case ScanScate.SS_CANCEL:
 					case ScanScate.SS_TIMEOUT:
 					case ScanScate.SS_ERROR:
+						{
+							// 스캔이 끝나지 못해도 실패를 알리고 다음 명령을 읽음
+							byte[] bytes = Encoding.UTF8.GetBytes("{\"result\":\"false\",\"error\":\"" + e.State + "\"}");
+							List<byte> sendbuffer = new List<byte> { 0x81, (byte)bytes.Length };
+							sendbuffer.AddRange(bytes);
+							clientStream.Write(sendbuffer.ToArray(), 0, sendbuffer.Count);
+							clientStream.BeginRead(readBuffer, 0, readBuffer.Length, new AsyncCallback(onEchoReader), Tuple.Create(client, readBuffer));
+						}
 						break;
 				}
 			}));

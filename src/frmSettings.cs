@@ -47,7 +47,7 @@ namespace DalriFen
         {
             if (!this.txtPort.Text.Equals("")) { 
                 int portValue;
-                if (!int.TryParse(this.txtPort.Text, out portValue) || portValue > 65535) {
+                if (!int.TryParse(this.txtPort.Text, out portValue) || portValue < 1 || portValue > 65535) {
                     MessageBox.Show("포트값이 잘못되었습니다.(최대 65535)");
                     return;
                 }

@@ -38,16 +38,17 @@ namespace DalriFen.Tests
 			return Encoding.UTF8.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length));
 		}
 
-		public string Handshake()
+		public string Handshake(string origin = null)
 		{
 			return Request("GET / HTTP/1.1\r\nHost: 127.0.0.1\r\nUpgrade: websocket\r\nConnection: Upgrade\r\n" +
+				(origin == null ? "" : "Origin: " + origin + "\r\n") +
 				"Sec-WebSocket-Key: dGhlIHNhbXBsZSBub25jZQ==\r\nSec-WebSocket-Version: 13\r\n\r\n");
 		}
 
 		public void Frame(int opcode, string text)
 		{
 			byte[] payload = Encoding.UTF8.GetBytes(text);
-			byte[] mask = { 0x12, 0x34, 0x56, 0x78 };
+			byte[] mask = Guid.NewGuid().ToByteArray();
 			MemoryStream frame = new MemoryStream();
 			frame.WriteByte((byte)(0x80 | opcode));
 			frame.WriteByte((byte)(0x80 | payload.Length));
@@ -91,6 +92,13 @@ namespace DalriFen.Tests
 			{
 				return true;
 			}
+		}
+
+		/// <summary>Drops the connection with a reset, as a crashed browser or a broken network does.</summary>
+		public void Reset()
+		{
+			tcp.Client.LingerState = new LingerOption(true, 0);
+			tcp.Client.Close();
 		}
 
 		public void Dispose()

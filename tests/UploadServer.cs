@@ -12,7 +12,12 @@ namespace DalriFen.Tests
 		public readonly string Stored = Path.Combine(Path.GetTempPath(), "dalrifen-up-" + Guid.NewGuid().ToString("N"));
 		readonly Process php;
 
-		public UploadServer()
+		public UploadServer() : this("UPLOAD_PASSWORD_PLACEHOLDER")
+		{
+		}
+
+		/// <summary>A server that refuses every upload unless password is the program's.</summary>
+		internal UploadServer(string password)
 		{
 			string root = AppDomain.CurrentDomain.BaseDirectory;
 			while (!Directory.Exists(Path.Combine(root, "stubs")))
@@ -24,7 +29,7 @@ namespace DalriFen.Tests
 			Host = "http://127.0.0.1:" + port;
 			ProcessStartInfo start = new ProcessStartInfo("php", "-S 127.0.0.1:" + port + " -t " + Path.Combine(root, "stubs", "www"));
 			start.UseShellExecute = false;
-			start.EnvironmentVariables["UPLOAD_PASSWORD"] = "UPLOAD_PASSWORD_PLACEHOLDER";
+			start.EnvironmentVariables["UPLOAD_PASSWORD"] = password;
 			start.EnvironmentVariables["UPLOAD_DIR"] = Stored;
 			php = Process.Start(start);
 			App.Wait(() =>

@@ -32,6 +32,14 @@ namespace DalriFen.Tests
 					Assert.True(page.Closed());
 				}
 				app.WaitForLog("잘못된 접속 입니다.");
+				using (Page page = new Page(port))
+				{
+					Assert.StartsWith("HTTP/1.1 101", page.Handshake(upload.Host));
+				}
+				using (Page page = new Page(port))
+				{
+					Assert.Equal("", page.Handshake("http://other.example"));
+				}
 			}
 		}
 
@@ -54,6 +62,21 @@ namespace DalriFen.Tests
 					Assert.True(File.Exists(Path.Combine(upload.Stored, name)), name + " uploaded");
 					Assert.False(File.Exists(Path.Combine(img, name)), name + " deleted");
 				}
+				Assert.False(File.Exists(Path.Combine(img, answer.Groups[1].Value.Replace("_0.", "_2."))), "the third image deleted");
+			}
+		}
+
+		[Fact]
+		public void Scan_WhenTheServerRefusesTheUpload_AnswersFalse()
+		{
+			int port;
+			using (UploadServer refusing = new UploadServer("another password"))
+			using (App app = App.Listening(refusing.Host, out port))
+			using (Page page = new Page(port))
+			{
+				page.Handshake();
+				Assert.StartsWith("{\"result\":\"false\"", page.Ask("scan_EOF_"));
+				Assert.Empty(Directory.GetFiles(refusing.Stored));
 			}
 		}
 
@@ -67,6 +90,41 @@ namespace DalriFen.Tests
 				page.Handshake();
 				Assert.Equal("{\"result\":\"false\",\"error\":\"파라미터가 잘못되었습니다.\"}", page.Ask("hello"));
 				Assert.StartsWith("{\"result\":\"true\"", page.Ask("scan_EOF_"));
+				// a command whose length is even
+				Assert.StartsWith("{\"result\":\"true\"", page.Ask("scan"));
+			}
+		}
+
+		[Fact]
+		public void TwoPages_EachGetsItsOwnAnswer()
+		{
+			int port;
+			using (App app = App.Listening(upload.Host, out port))
+			using (Page first = new Page(port))
+			using (Page second = new Page(port))
+			{
+				first.Handshake();
+				second.Handshake();
+				Assert.StartsWith("{\"result\":\"false\"", first.Ask("hello"));
+				Assert.StartsWith("{\"result\":\"true\"", second.Ask("scan_EOF_"));
+			}
+		}
+
+		[Fact]
+		public void APageThatResets_LeavesTheProgramRunning()
+		{
+			int port;
+			using (App app = App.Listening(upload.Host, out port))
+			{
+				Page gone = new Page(port);
+				gone.Handshake();
+				gone.Reset();
+				app.WaitForLog("접속이 끊어졌습니다.");
+				using (Page page = new Page(port))
+				{
+					page.Handshake();
+					Assert.StartsWith("{\"result\":\"false\"", page.Ask("hello"));
+				}
 			}
 		}
 
