@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -11,23 +12,37 @@ using Xunit;
 
 namespace DalriFen.Tests
 {
-	/// <summary>A form run as Program runs FrmMain: Application.Run on its own STA thread.</summary>
+	/// <summary>A form run as Program runs FrmMain: Application.Run on an STA thread. All forms take turns
+	/// on one such thread: under Mono, a UI thread for each form failed far more often.</summary>
 	public sealed class App : IDisposable
 	{
+		static readonly BlockingCollection<App> turns = new BlockingCollection<App>();
 		public Form Form;
-		readonly Thread thread;
+		readonly Func<Form> create;
+		readonly ManualResetEvent shown = new ManualResetEvent(false);
+		readonly ManualResetEvent ended = new ManualResetEvent(false);
+
+		static App()
+		{
+			Thread ui = new Thread(() =>
+			{
+				foreach (App app in turns.GetConsumingEnumerable())
+				{
+					app.Form = app.create();
+					app.Form.Shown += delegate { app.shown.Set(); };
+					Application.Run(app.Form);
+					app.ended.Set();
+				}
+			});
+			ui.SetApartmentState(ApartmentState.STA);
+			ui.IsBackground = true;
+			ui.Start();
+		}
 
 		public App(Func<Form> create)
 		{
-			ManualResetEvent shown = new ManualResetEvent(false);
-			thread = new Thread(() =>
-			{
-				Form = create();
-				Form.Shown += delegate { shown.Set(); };
-				Application.Run(Form);
-			});
-			thread.SetApartmentState(ApartmentState.STA);
-			thread.Start();
+			this.create = create;
+			turns.Add(this);
 			Assert.True(shown.WaitOne(30000), "the form was not shown");
 		}
 
@@ -35,7 +50,7 @@ namespace DalriFen.Tests
 		{
 		}
 
-		public bool Running { get { return thread.IsAlive; } }
+		public bool Running { get { return !ended.WaitOne(0); } }
 
 		public T Ui<T>(Func<T> f)
 		{
@@ -70,11 +85,11 @@ namespace DalriFen.Tests
 
 		public void Dispose()
 		{
-			if (thread.IsAlive)
+			if (Running)
 			{
-				Form.BeginInvoke(new MethodInvoker(Application.ExitThread));
+				Form.BeginInvoke(new MethodInvoker(Form.Dispose));
 			}
-			thread.Join(10000);
+			ended.WaitOne(10000);
 		}
 
 		/// <summary>A new working folder holding wsdef.ini and, unless null, this setting.ini.</summary>
