@@ -25,7 +25,7 @@ namespace DalriFen
 
 		NetworkStream clientStream;
 
-		byte[] readBuffer = new byte[500000];
+		byte[] readBuffer;
 		private System.Windows.Forms.TextBox textBox1;
 		TcpListener listner;
 		TcpClient client;
