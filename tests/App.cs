@@ -29,6 +29,9 @@ namespace DalriFen.Tests
 				foreach (App app in turns.GetConsumingEnumerable())
 				{
 					app.Form = app.create();
+					// Mono raises Load while it creates the handle of a shown form, and until the handle stands, an Invoke from
+					// another thread (StartServer's log lines) runs on that thread, racing the window's text layout
+					IntPtr handle = app.Form.Handle;
 					app.Form.Shown += delegate { app.shown.Set(); };
 					Application.Run(app.Form);
 					app.ended.Set();
