@@ -18,10 +18,9 @@ namespace DalriFen
 
         private void frmSettings_Load(object sender, EventArgs e)
         {
-            string configPath = "setting.ini";
-            if (File.Exists(configPath))
+            if (File.Exists(iniConfigPath))
             {
-                ini.Load(configPath, false);
+                ini.Load(iniConfigPath, false);
                 this.txtServer.Text = ini["server"]["host"].ToString();
                 if (ini["server"]["host"].ToString().Trim() == "")
                 {
