@@ -167,7 +167,7 @@ namespace DalriFen
 				listner = new TcpListener(IPAddress.Parse(addr), port);
 				listner.Start();
 
-				this.Invoke(textBoxEventTest, new object[] { "웹소켓 서버를 오픈하도록 합니다(" + IPAddress.Parse(addr)?.ToString() + ":" + port.ToString() +")." + Environment.NewLine });
+				this.Invoke(textBoxEventTest, new object[] { "웹소켓 서버를 오픈하도록 합니다(" + IPAddress.Parse(addr) + ":" + port.ToString() +")." + Environment.NewLine });
 				listner.BeginAcceptTcpClient(new AsyncCallback(OnServerConnect), null);
 				this.Invoke(textBoxEventTest, new object[] { "클라이언트와의 접속을 기다립니다." + Environment.NewLine });
 			}
@@ -298,8 +298,7 @@ namespace DalriFen
 			byte[] recvCode = new byte[length];
 			for (int i = 0; i < length; i++)
 			{
-				int j = i + 6;
-				recvCode[i] = (byte)(readBuffer[j] ^ key[i % 4]);
+				recvCode[i] = (byte)(readBuffer[i + 6] ^ key[i % 4]);
 			}
 
 			string received_message = Encoding.UTF8.GetString(recvCode, 0, length);
@@ -585,8 +584,7 @@ namespace DalriFen
 		private int SendCommand(string command)
 		{
 			string strResp;
-			int ReturnValue = SendCommand(command, out strResp);
-			return ReturnValue;
+			return SendCommand(command, out strResp);
 		}
 
 		private int SendCommand(string command, out string response)
